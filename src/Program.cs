@@ -1,0 +1,89 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Diagnostics;
+using System.Threading;
+
+namespace FreeAdminTools_Upgrader
+{
+    static class Program
+    {
+        public static int downloadProgress = 0;
+        public static string tempDownloadDirectory = "";
+
+        static bool checkConnectivity()
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://downloads.example/cgi-bin/download_exe?id=65");
+            request.Timeout = 3000;
+            request.Method = WebRequestMethods.Http.Get;
+
+            try
+            {
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return response.StatusCode == HttpStatusCode.OK;
+                }
+            }
+            catch (WebException)
+            {
+                return false;
+            }
+        }
+
+        static void startDownload()
+        {
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    client.DownloadProgressChanged += ((s,e) => { downloadProgress = e.ProgressPercentage; });
+                    tempDownloadDirectory = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
+                    Uri sourceUrl = new Uri("https://downloads.example/cgi-bin/download_exe?id=65");
+                    client.DownloadFileAsync(sourceUrl, tempDownloadDirectory);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static bool upgradeToLatestVersion()
+        {
+            try
+            {
+                if (checkConnectivity())
+                {
+                    startDownload();
+                }
+                while (downloadProgress != 100 && checkConnectivity())
+                {
+                    Thread.Sleep(2000);
+                }
+                if (downloadProgress == 100)
+                {
+                    Process proc = new Process();
+                    proc.StartInfo.FileName = "DesktopCentral_Free_Windows_Admin_Tools.exe";
+                    proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(tempDownloadDirectory);
+                    proc.StartInfo.Verb = "runas";
+                    proc.Start();
+                    proc.WaitForExit();
+                }
+                if (File.Exists(tempDownloadDirectory))
+                {
+                    File.Delete(tempDownloadDirectory);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            upgradeToLatestVersion();
+        }
+    }
+}
