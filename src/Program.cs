@@ -10,10 +10,11 @@ namespace FreeAdminTools_Upgrader
     {
         public static int downloadProgress = 0;
         public static string tempDownloadDirectory = "";
+        public static string downloadUrl = System.Environment.GetEnvironmentVariable("DOWNLOAD_URL") ?? "https://downloads.example/cgi-bin/download_exe?id=65";
 
         static bool checkConnectivity()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://downloads.example/cgi-bin/download_exe?id=65");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(downloadUrl);
             request.Timeout = 3000;
             request.Method = WebRequestMethods.Http.Get;
 
@@ -38,7 +39,7 @@ namespace FreeAdminTools_Upgrader
                 {
                     client.DownloadProgressChanged += ((s,e) => { downloadProgress = e.ProgressPercentage; });
                     tempDownloadDirectory = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
-                    Uri sourceUrl = new Uri("https://downloads.example/cgi-bin/download_exe?id=65");
+                    Uri sourceUrl = new Uri(downloadUrl);
                     client.DownloadFileAsync(sourceUrl, tempDownloadDirectory);
                 }
             }
