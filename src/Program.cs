@@ -9,6 +9,7 @@ namespace FreeAdminTools_Upgrader
     static class Program
     {
         public static int downloadProgress = 0;
+        public static bool downloadFinished = false;
         public static string tempDownloadDirectory = "";
         public static string downloadUrl = System.Environment.GetEnvironmentVariable("DOWNLOAD_URL") ?? "https://downloads.example/cgi-bin/download_exe?id=65";
 
@@ -38,6 +39,7 @@ namespace FreeAdminTools_Upgrader
                 using (WebClient client = new WebClient())
                 {
                     client.DownloadProgressChanged += ((s,e) => { downloadProgress = e.ProgressPercentage; });
+                    client.DownloadFileCompleted += ((s,e) => { if (e.Error != null || e.Cancelled) downloadProgress = 0; downloadFinished = true; });
                     tempDownloadDirectory = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
                     Uri sourceUrl = new Uri(downloadUrl);
                     client.DownloadFileAsync(sourceUrl, tempDownloadDirectory);
@@ -45,6 +47,7 @@ namespace FreeAdminTools_Upgrader
             }
             catch (Exception)
             {
+                downloadFinished = true;
             }
         }
 
@@ -56,11 +59,15 @@ namespace FreeAdminTools_Upgrader
                 {
                     startDownload();
                 }
-                while (downloadProgress != 100 && checkConnectivity())
+                else
+                {
+                    downloadFinished = true;
+                }
+                while (!downloadFinished && checkConnectivity())
                 {
                     Thread.Sleep(2000);
                 }
-                if (downloadProgress == 100)
+                if (downloadFinished && downloadProgress == 100)
                 {
                     Process proc = new Process();
                     proc.StartInfo.FileName = "DesktopCentral_Free_Windows_Admin_Tools.exe";
@@ -68,12 +75,13 @@ namespace FreeAdminTools_Upgrader
                     proc.StartInfo.Verb = "runas";
                     proc.Start();
                     proc.WaitForExit();
+                    proc.Dispose();
                 }
                 if (File.Exists(tempDownloadDirectory))
                 {
                     File.Delete(tempDownloadDirectory);
                 }
-                return true;
+                return downloadFinished && downloadProgress == 100;
             }
             catch (Exception)
             {

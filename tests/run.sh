@@ -12,6 +12,8 @@ bash stubs/server.sh >/dev/null 2>&1 & server=$!
 for i in $(seq 60); do (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break; sleep 1; done
 check "installer runs" "$(upgrade)" "stand-in installer ran"
 check "download deleted" "$(ls "$windir/Temp")" ""
+start=$SECONDS
+check "download fails: ends without installing" "$(windir=$windir/none timeout 60 mono bin/Upgrader.exe)$((SECONDS - start < 10))" 1
 
 kill $server; wait $server
 start=$SECONDS
