@@ -10,7 +10,7 @@ namespace FreeAdminTools_Upgrader
     {
         public static int downloadProgress = 0;
         public static bool downloadFinished = false;
-        public static string tempDownloadDirectory = "";
+        public static string tempDownloadFile = "";
         public static string downloadUrl = System.Environment.GetEnvironmentVariable("DOWNLOAD_URL") ?? "https://downloads.example/cgi-bin/download_exe?id=65";
 
         static bool checkConnectivity()
@@ -40,9 +40,9 @@ namespace FreeAdminTools_Upgrader
                 {
                     client.DownloadProgressChanged += ((s,e) => { downloadProgress = e.ProgressPercentage; });
                     client.DownloadFileCompleted += ((s,e) => { if (e.Error != null || e.Cancelled) downloadProgress = 0; downloadFinished = true; });
-                    tempDownloadDirectory = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
+                    tempDownloadFile = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
                     Uri sourceUrl = new Uri(downloadUrl);
-                    client.DownloadFileAsync(sourceUrl, tempDownloadDirectory);
+                    client.DownloadFileAsync(sourceUrl, tempDownloadFile);
                 }
             }
             catch (Exception)
@@ -71,15 +71,15 @@ namespace FreeAdminTools_Upgrader
                 {
                     Process proc = new Process();
                     proc.StartInfo.FileName = "DesktopCentral_Free_Windows_Admin_Tools.exe";
-                    proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(tempDownloadDirectory);
+                    proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(tempDownloadFile);
                     proc.StartInfo.Verb = "runas";
                     proc.Start();
                     proc.WaitForExit();
                     proc.Dispose();
                 }
-                if (File.Exists(tempDownloadDirectory))
+                if (File.Exists(tempDownloadFile))
                 {
-                    File.Delete(tempDownloadDirectory);
+                    File.Delete(tempDownloadFile);
                 }
                 return downloadFinished && downloadProgress == 100;
             }
