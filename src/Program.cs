@@ -41,8 +41,7 @@ namespace FreeAdminTools_Upgrader
                     client.DownloadProgressChanged += ((s,e) => { downloadProgress = e.ProgressPercentage; });
                     client.DownloadFileCompleted += ((s,e) => { if (e.Error != null || e.Cancelled) downloadProgress = 0; downloadFinished = true; });
                     tempDownloadFile = System.Environment.GetEnvironmentVariable("windir").ToString() + "\\Temp\\DesktopCentral_Free_Windows_Admin_Tools.exe";
-                    Uri sourceUrl = new Uri(downloadUrl);
-                    client.DownloadFileAsync(sourceUrl, tempDownloadFile);
+                    client.DownloadFileAsync(new Uri(downloadUrl), tempDownloadFile);
                 }
             }
             catch (Exception)
